@@ -203,6 +203,7 @@ namespace ManagedWMCPlugIn
 
                 m_InterfaceID = interfaceID;
                 m_objEvScheduler = new EventSchedule();
+                m_objEvScheduler.ScheduleEventChanged += OnScheduleEventStateChanged;
                 m_objLineup = new Lineup();
             }
             catch (System.Runtime.InteropServices.COMException cEx)
@@ -314,13 +315,11 @@ namespace ManagedWMCPlugIn
                         lstWMCSchedules[i].title = scheduleEvent.GetExtendedProperty("Title").ToString();
                         lstWMCSchedules[i].tvUID = 0;
                         lstWMCSchedules[i].shortDesc = "Hello";
-                        lstWMCSchedules[i].duration = 30;
-                        // Uses the culture's default date format, not the ISO layout that
-                        // ScheduleRecord expects on input.
-                        lstWMCSchedules[i].utcStartTimeRec = scheduleEvent.StartTime.ToUniversalTime().ToString();
+                        lstWMCSchedules[i].duration = (int)(scheduleEvent.EndTime - scheduleEvent.StartTime).TotalMinutes;
+                        lstWMCSchedules[i].utcStartTimeRec = scheduleEvent.StartTime.ToUniversalTime().ToString("s") + "Z";
 
                         ScheduleRequest sreq = scheduleEvent.GetScheduleRequest();
-                        strdata = sreq.Id;
+                        lstWMCSchedules[i].requestIDstr = sreq.Id;
 
                         i++;
                     }
@@ -635,11 +634,9 @@ namespace ManagedWMCPlugIn
                 string filename = "";
 
 
-                // CodeBase is a file URI, so GetDirectoryName gives a string like "file:\C:\dir";
-                // dropping the first 6 characters leaves "C:\dir".
-                binpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-                //length from the character after file:// (which is at position 6)
-                filename = binpath.Substring(6);
+                // CodeBase is a file URI; its local path gives the assembly's folder, e.g. "C:\dir".
+                binpath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+                filename = binpath;
                 //length up to the position where exe can found to add record.c2r to open
                 filename += @"\record.c2r";
 
@@ -805,15 +802,12 @@ namespace ManagedWMCPlugIn
 
         ///<summary>
         ///    Get All Schedule Events
-        ///    @description  :   this function writes the id of a schedule request and of its schedule events to the console.
+        ///    @description  :   this function writes the id of each schedule request and of its schedule events to the console.
         ///    @output         :	None
         ///</summary> 
         public void GetWMCScheduleEvents()
         {
-            ScheduleRequest schRequest = null;
-
-            // schRequest is set to null on the line above, so this block never runs.
-            if (schRequest != null)
+            foreach (ScheduleRequest schRequest in m_objEvScheduler.GetScheduleRequests())
             {
                 try
                 {
