@@ -121,6 +121,7 @@ namespace Microsoft.MediaCenter.TV.Scheduling
     public class EventSchedule
     {
         internal static readonly List<ScheduleRequest> m_store = new List<ScheduleRequest>();
+        private static readonly object m_lookLock = new object();
 
         private Dictionary<string, ScheduleEventStates> m_lastStates = new Dictionary<string, ScheduleEventStates>();
         private Timer m_timer;
@@ -148,27 +149,31 @@ namespace Microsoft.MediaCenter.TV.Scheduling
 
         /// <summary>
         /// Raises ScheduleEventChanged with every stored event whose state changed since the last
-        /// look, then looks again a second later.
+        /// look, then looks again a second later. One look at a time in the process, so the handlers
+        /// of different schedules never run at once.
         /// </summary>
         private void CheckStates(object state)
         {
-            List<ScheduleEventChange> changes = new List<ScheduleEventChange>();
-
-            foreach (ScheduleEvent se in StoredEvents())
+            lock (m_lookLock)
             {
-                ScheduleEventStates previous;
-                if (!m_lastStates.TryGetValue(se.Id, out previous))
-                    previous = ScheduleEventStates.WillOccur;
+                List<ScheduleEventChange> changes = new List<ScheduleEventChange>();
 
-                ScheduleEventStates current = se.State;
-                if (current != previous)
-                    changes.Add(new ScheduleEventChange { ScheduleEventId = se.Id, PreviousState = previous, NewState = current });
-                m_lastStates[se.Id] = current;
+                foreach (ScheduleEvent se in StoredEvents())
+                {
+                    ScheduleEventStates previous;
+                    if (!m_lastStates.TryGetValue(se.Id, out previous))
+                        previous = ScheduleEventStates.WillOccur;
+
+                    ScheduleEventStates current = se.State;
+                    if (current != previous)
+                        changes.Add(new ScheduleEventChange { ScheduleEventId = se.Id, PreviousState = previous, NewState = current });
+                    m_lastStates[se.Id] = current;
+                }
+
+                EventHandler<ScheduleEventChangedEventArgs> handler = ScheduleEventChanged;
+                if (changes.Count > 0 && handler != null)
+                    handler(this, new ScheduleEventChangedEventArgs { Changes = changes.ToArray() });
             }
-
-            EventHandler<ScheduleEventChangedEventArgs> handler = ScheduleEventChanged;
-            if (changes.Count > 0 && handler != null)
-                handler(this, new ScheduleEventChangedEventArgs { Changes = changes.ToArray() });
 
             m_timer.Change(1000, Timeout.Infinite);
         }
