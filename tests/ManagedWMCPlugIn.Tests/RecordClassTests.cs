@@ -65,9 +65,13 @@ namespace ManagedWMCPlugIn.Tests
             return lstSchedules;
         }
 
+        /// <summary>
+        /// The folder's log, empty while nothing has been logged there.
+        /// </summary>
         private string Log(string strFolder)
         {
-            return File.ReadAllText(Path.Combine(strFolder, "WMCErrorLog.txt"));
+            string strLogFile = Path.Combine(strFolder, "WMCErrorLog.txt");
+            return File.Exists(strLogFile) ? File.ReadAllText(strLogFile) : "";
         }
 
         [Fact]
@@ -161,8 +165,7 @@ namespace ManagedWMCPlugIn.Tests
 
             Assert.Equal(0, Schedule("Ending", start.ToString("s") + "Z", "2", 1, out strRequestID));
 
-            string strLogFile = Path.Combine(m_strFolder, "WMCErrorLog.txt");
-            for (int i = 0; i < 60 && !(File.Exists(strLogFile) && Log(m_strFolder).Contains("NewState: HasOccurred")); i++)
+            for (int i = 0; i < 60 && !Log(m_strFolder).Contains("NewState: HasOccurred"); i++)
                 Thread.Sleep(100);
             Assert.Contains("NewState: HasOccurred", Log(m_strFolder));
 
