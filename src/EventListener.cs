@@ -12,12 +12,20 @@ namespace ManagedWMCPlugIn
 
         public static void GetScheduleRequest()
         {
-            EventSchedule es = new EventSchedule();
-            ScheduleEvent se = es.GetScheduleEventWithId(listenEventID);
+            try
+            {
+                EventSchedule es = new EventSchedule();
+                ScheduleEvent se = es.GetScheduleEventWithId(listenEventID);
 
-            ErrorLog.Message("Event ID: " + listenEventID.ToString());
-            ErrorLog.Message("se.StartTime: " + se.StartTime.ToString());
-            ErrorLog.Message("se.EndTime: " + se.EndTime.ToString());
+                ErrorLog.Message("Event ID: " + listenEventID.ToString());
+                ErrorLog.Message("se.StartTime: " + se.StartTime.ToString());
+                ErrorLog.Message("se.EndTime: " + se.EndTime.ToString());
+            }
+            catch (System.Exception e)
+            {
+                // No event changed yet, or the event is gone.
+                ErrorLog.Message("GetScheduleRequest() - " + e.Message);
+            }
         }
 
         public void OnScheduleEventStateChanged(object sender, ScheduleEventChangedEventArgs e)

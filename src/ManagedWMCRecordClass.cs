@@ -380,11 +380,20 @@ namespace ManagedWMCPlugIn
         ///</summary> 
         public void GetScheduleRequest()
         {
-            ErrorLog.Message("GetScheduleRequest(m_objEvScheduler) : " + m_objEvScheduler.ToString());
+            try
+            {
+                ErrorLog.Message("GetScheduleRequest(m_objEvScheduler) : " + m_objEvScheduler.ToString());
 
-            ScheduleEvent se = m_objEvScheduler.GetScheduleEventWithId(m_strEvID);
-            ErrorLog.Message("se.StartTime: " + se.StartTime.ToString());
-            ErrorLog.Message("se.EndTime: " + se.EndTime.ToString());
+                ScheduleEvent se = m_objEvScheduler.GetScheduleEventWithId(m_strEvID);
+                ErrorLog.Message("se.StartTime: " + se.StartTime.ToString());
+                ErrorLog.Message("se.EndTime: " + se.EndTime.ToString());
+            }
+            catch (Exception e)
+            {
+                // No event changed yet, or the event is gone.
+                string strINFO = "GetScheduleRequest() - " + e.Message;
+                ErrorLog.Message(strINFO);
+            }
         }
 
         ///<summary>
@@ -552,9 +561,9 @@ namespace ManagedWMCPlugIn
                 DateTime newStartTime = new DateTime(nYears, nMonths, nDays, nHours, nMins, nSecs, DateTimeKind.Utc);
                 DateTime newEndTime = newStartTime.AddMinutes(obDllSIFI.duration);
 
-                //Retrieve all events for whole day
-                DateTime st = new DateTime(nYears, nMonths, nDays);
-                DateTime et = st.AddHours(24);
+                //Retrieve all events for whole UTC day, and past midnight as far as the new slot runs
+                DateTime st = newStartTime.Date;
+                DateTime et = st.AddHours(24).AddMinutes(obDllSIFI.duration);
 
                 //    Retrieve those events that will occur or are occurring
                 ScheduleEventStates states = ScheduleEventStates.WillOccur | ScheduleEventStates.IsOccurring;
@@ -569,10 +578,10 @@ namespace ManagedWMCPlugIn
                     if (k < scheduleEvents.Count)
                     {
                         // Overlap means the same start, a start before an existing event that ends
-                        // after that event begins, or a start inside an existing event. A new slot
-                        // that ends exactly when another starts does not count.
-                        if ( newStartTime.Equals(scheduleEvent.StartTime) || (newStartTime < scheduleEvent.StartTime && newEndTime > scheduleEvent.StartTime) ||
-                            (newStartTime > scheduleEvent.StartTime && newStartTime < scheduleEvent.EndTime) )
+                        // after that event begins, or a start inside an existing event, all in UTC. A
+                        // new slot that ends exactly when another starts does not count.
+                        if ( newStartTime.Equals(scheduleEvent.StartTime.ToUniversalTime()) || (newStartTime < scheduleEvent.StartTime.ToUniversalTime() && newEndTime > scheduleEvent.StartTime.ToUniversalTime()) ||
+                            (newStartTime > scheduleEvent.StartTime.ToUniversalTime() && newStartTime < scheduleEvent.EndTime.ToUniversalTime()) )
                         {
                             bOverlapSchedule = true;
                             break;
@@ -671,9 +680,12 @@ namespace ManagedWMCPlugIn
                     }
                 }
 
-                // The early return here leaves the template reader and stream open.
                 if (!_bfile_exist)
+                {
+                    fs.Close();
+                    xmlRead.Close();
                     return WMC_GUIDE_ERROR_UNKNOWNCHANNEL;
+                }
             }
             catch (EventScheduleException eEx)
             {

@@ -163,6 +163,10 @@ namespace ManagedWMCPlugIn.Tests
             start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
             string strRequestID;
 
+            // Before any change there is no event to look up.
+            m_objRecorder.GetScheduleRequest();
+            Assert.Contains("GetScheduleRequest() - ", Log(m_strFolder));
+
             Assert.Equal(0, Schedule("Ending", start.ToString("s") + "Z", "2", 1, out strRequestID));
 
             for (int i = 0; i < 60 && !Log(m_strFolder).Contains("NewState: HasOccurred"); i++)
@@ -205,6 +209,24 @@ namespace ManagedWMCPlugIn.Tests
 
             Assert.Equal(0, Schedule("First", strStart, "2", 30, out strRequestID));
             Assert.Equal(281005002, Schedule("Second", strStart, "4", 30, out strRequestID));
+
+            // Across midnight, and on a machine east of UTC, where 20:00 UTC is the next local day.
+            DateTime tomorrow = DateTime.UtcNow.Date.AddDays(1);
+            Assert.Equal(0, Schedule("Night", tomorrow.AddDays(1).ToString("s") + "Z", "2", 30, out strRequestID));
+            Assert.Equal(281005002, Schedule("Evening", tomorrow.AddHours(23).ToString("s") + "Z", "4", 90, out strRequestID));
+
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal(0, Schedule("Late", tomorrow.AddHours(20).ToString("s") + "Z", "2", 30, out strRequestID));
+                Assert.Equal(281005002, Schedule("Later", tomorrow.AddHours(20).ToString("s") + "Z", "4", 30, out strRequestID));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
 
             m_objRecorder.AllowSchedulesOverlapping(true);
             Assert.Equal(281010708, Schedule("Second", strStart, "4", 30, out strRequestID));
