@@ -577,11 +577,14 @@ namespace ManagedWMCPlugIn
                 {
                     if (k < scheduleEvents.Count)
                     {
+                        DateTime evStartTime = scheduleEvent.StartTime.ToUniversalTime();
+                        DateTime evEndTime = scheduleEvent.EndTime.ToUniversalTime();
+
                         // Overlap means the same start, a start before an existing event that ends
                         // after that event begins, or a start inside an existing event, all in UTC. A
                         // new slot that ends exactly when another starts does not count.
-                        if ( newStartTime.Equals(scheduleEvent.StartTime.ToUniversalTime()) || (newStartTime < scheduleEvent.StartTime.ToUniversalTime() && newEndTime > scheduleEvent.StartTime.ToUniversalTime()) ||
-                            (newStartTime > scheduleEvent.StartTime.ToUniversalTime() && newStartTime < scheduleEvent.EndTime.ToUniversalTime()) )
+                        if ( newStartTime.Equals(evStartTime) || (newStartTime < evStartTime && newEndTime > evStartTime) ||
+                            (newStartTime > evStartTime && newStartTime < evEndTime) )
                         {
                             bOverlapSchedule = true;
                             break;

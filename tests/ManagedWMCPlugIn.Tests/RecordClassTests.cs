@@ -212,6 +212,7 @@ namespace ManagedWMCPlugIn.Tests
 
             // Across midnight, and on a machine east of UTC, where 20:00 UTC is the next local day.
             DateTime tomorrow = DateTime.UtcNow.Date.AddDays(1);
+            string strLate = tomorrow.AddHours(20).ToString("s") + "Z";
             Assert.Equal(0, Schedule("Night", tomorrow.AddDays(1).ToString("s") + "Z", "2", 30, out strRequestID));
             Assert.Equal(281005002, Schedule("Evening", tomorrow.AddHours(23).ToString("s") + "Z", "4", 90, out strRequestID));
 
@@ -219,8 +220,8 @@ namespace ManagedWMCPlugIn.Tests
             TimeZoneInfo.ClearCachedData();
             try
             {
-                Assert.Equal(0, Schedule("Late", tomorrow.AddHours(20).ToString("s") + "Z", "2", 30, out strRequestID));
-                Assert.Equal(281005002, Schedule("Later", tomorrow.AddHours(20).ToString("s") + "Z", "4", 30, out strRequestID));
+                Assert.Equal(0, Schedule("Late", strLate, "2", 30, out strRequestID));
+                Assert.Equal(281005002, Schedule("Later", strLate, "4", 30, out strRequestID));
             }
             finally
             {
