@@ -543,7 +543,7 @@ namespace ManagedWMCPlugIn
         /// Returns an error code and sets bOverlapSchedule by reference; the flag is only ever set
         /// to true, so the caller must start it at false.
         /// </summary>
-        private int IsScheduleOverlap(ManageDllSIFI obDllSIFI, ref bool bOverlapSchedule)
+        private int IsScheduleOverlap(ManageDllSIFI objDllSIFI, ref bool bOverlapSchedule)
         {
             try
             {
@@ -554,16 +554,16 @@ namespace ManagedWMCPlugIn
                 int nMins = 0;
                 int nSecs = 0;
 
-                ComputeTime(obDllSIFI.utcStartTimeRec.ToString(), ref nYears, ref nMonths, ref nDays, ref nHours, ref nMins, ref nSecs);
+                ComputeTime(objDllSIFI.utcStartTimeRec.ToString(), ref nYears, ref nMonths, ref nDays, ref nHours, ref nMins, ref nSecs);
 
                 // With the example "2009-03-10T16:00:00Z" and 30 minutes, the new slot is 16:00 to
                 // 16:30 UTC.
                 DateTime newStartTime = new DateTime(nYears, nMonths, nDays, nHours, nMins, nSecs, DateTimeKind.Utc);
-                DateTime newEndTime = newStartTime.AddMinutes(obDllSIFI.duration);
+                DateTime newEndTime = newStartTime.AddMinutes(objDllSIFI.duration);
 
                 //Retrieve all events for whole UTC day, and past midnight as far as the new slot runs
                 DateTime st = newStartTime.Date;
-                DateTime et = st.AddHours(24).AddMinutes(obDllSIFI.duration);
+                DateTime et = st.AddHours(24).AddMinutes(objDllSIFI.duration);
 
                 //    Retrieve those events that will occur or are occurring
                 ScheduleEventStates states = ScheduleEventStates.WillOccur | ScheduleEventStates.IsOccurring;
@@ -610,9 +610,9 @@ namespace ManagedWMCPlugIn
         }
 
         ///<summary>
-        ///    Schedule Todays show -- ManageDllSIFI obDllSIFI
+        ///    Schedule Todays show -- ManageDllSIFI objDllSIFI
         ///    @description  :   this function start scheduling process for a program using the record.c2r template.
-        ///    @arg1           :   ManageDllSIFI obDllSIFI -- record info structure
+        ///    @arg1           :   ManageDllSIFI objDllSIFI -- record info structure
         ///    @output         :	send appropriate code to the wrapper
         ///</summary> 
         public int ScheduleRecord(ref ManageDllSIFI objDllSIFI)
@@ -622,7 +622,7 @@ namespace ManagedWMCPlugIn
             FileStream fs;
             XmlReader xmlRead;
 
-            bool _bfile_exist = false;
+            bool bChannelFound = false;
 
             try
             {
@@ -678,12 +678,12 @@ namespace ManagedWMCPlugIn
                 {
                     if (chId.Equals(objDllSIFI.channelPositionStr))
                     {
-                        _bfile_exist = true;
+                        bChannelFound = true;
                         break;
                     }
                 }
 
-                if (!_bfile_exist)
+                if (!bChannelFound)
                 {
                     fs.Close();
                     xmlRead.Close();
@@ -695,7 +695,7 @@ namespace ManagedWMCPlugIn
                 fs.Close();
                 xmlRead.Close();
 
-                _bfile_exist = false;
+                bChannelFound = false;
 
                 string strINFO = "ScheduleRecord() EventScheduleException#1 + e.Message = " + eEx.Message;
                 ErrorLog.Message(strINFO);
@@ -749,9 +749,9 @@ namespace ManagedWMCPlugIn
                 
                 xmlRead = XmlReader.Create(fs);
             }
-            catch (Exception ex1)
+            catch (Exception e)
             {
-                string strINFO = "record.xml could not be read + e.Message = " + ex1.Message;
+                string strINFO = "record.xml could not be read + e.Message = " + e.Message;
                 ErrorLog.Message(strINFO);
 
                 // If the FileStream constructor threw, xmlRead still refers to the template reader
@@ -772,9 +772,9 @@ namespace ManagedWMCPlugIn
                     out schRequest);
                 nErrorCode = ProcessScheduleResult(reqResult);
             }
-            catch (Exception ex11)
+            catch (Exception e)
             {
-                string strINFO = "Exception from EventSchedule.CreateScheduleRequest() + e.Message = " + ex11.Message;
+                string strINFO = "Exception from EventSchedule.CreateScheduleRequest() + e.Message = " + e.Message;
                 ErrorLog.Message(strINFO);
 
                 xmlRead.Close();
@@ -801,9 +801,9 @@ namespace ManagedWMCPlugIn
                     {
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception e)
                 {
-                    string strINFO = "Exception when getting ScheduleRequest information + e.Message = " + ex2.Message;
+                    string strINFO = "Exception when getting ScheduleRequest information + e.Message = " + e.Message;
                     ErrorLog.Message(strINFO);
 
                     return WMC_CUSTOM_ERROR_SCHEDULEEVENTEXCEPTION;
