@@ -17,7 +17,7 @@ namespace ManagedWMCPlugIn
                 EventSchedule es = new EventSchedule();
                 ScheduleEvent se = es.GetScheduleEventWithId(listenEventID);
 
-                ErrorLog.Message("Event ID: " + listenEventID.ToString());
+                ErrorLog.Message("Event ID: " + listenEventID);
                 ErrorLog.Message("se.StartTime: " + se.StartTime.ToString());
                 ErrorLog.Message("se.EndTime: " + se.EndTime.ToString());
             }

@@ -163,7 +163,7 @@ namespace ManagedWMCPlugIn
             for (int i = 0; i < n; i++)
             {
                 // Saved for GetScheduleRequest, which reads the id of the last changed event.
-                m_strEvID = e.Changes[i].ScheduleEventId.ToString();
+                m_strEvID = e.Changes[i].ScheduleEventId;
 
                 // The guide is only told to refresh when a recording finishes, or when it starts
                 // if m_bFirstRequest is set.
@@ -470,47 +470,47 @@ namespace ManagedWMCPlugIn
             switch (reqResult)
             {
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.OK:
-                    nCode = (int)(WMC_GUIDE_SUCCESS);
+                    nCode = WMC_GUIDE_SUCCESS;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ScheduledWithConflict:
-                    nCode = (int)(WMC_CUSTOM_ERROR_SCHEDULED);
+                    nCode = WMC_CUSTOM_ERROR_SCHEDULED;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ErrorAllProgramsInPast:
-                    nCode = (int)(WMC_CUSTOM_ERROR_ALLPROGRAMSINPAST);
+                    nCode = WMC_CUSTOM_ERROR_ALLPROGRAMSINPAST;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ErrorAlreadyScheduled:
-                    nCode = (int)(WMC_CUSTOM_ERROR_ALREADYSCHEDULED);
+                    nCode = WMC_CUSTOM_ERROR_ALREADYSCHEDULED;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ErrorConflictWouldNotBeScheduled:
-                    nCode = (int)(WMC_CUSTOM_ERROR_CONFLICTNOTSCHEDULED);
+                    nCode = WMC_CUSTOM_ERROR_CONFLICTNOTSCHEDULED;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ErrorExceededMaxRequests:
-                    nCode = (int)(WMC_CUSTOM_ERROR_EXCEEDEDMAXREQUESTS);
+                    nCode = WMC_CUSTOM_ERROR_EXCEEDEDMAXREQUESTS;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ErrorExpired:
-                    nCode = (int)(WMC_CUSTOM_ERROR_EXPIRED);
+                    nCode = WMC_CUSTOM_ERROR_EXPIRED;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ErrorGuideIsNotConfigured:
-                    nCode = (int)(WMC_CUSTOM_ERROR_GUIDENOTCONFIGURED);
+                    nCode = WMC_CUSTOM_ERROR_GUIDENOTCONFIGURED;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ErrorNoConfiguredResource:
-                    nCode = (int)(WMC_CUSTOM_ERROR_NOCONFIGUREDRESOURCE);
+                    nCode = WMC_CUSTOM_ERROR_NOCONFIGUREDRESOURCE;
                 break;
 
                 case Microsoft.MediaCenter.TV.Scheduling.CreateScheduleRequestResult.ErrorNotFound:
-                    nCode = (int)(WMC_CUSTOM_ERROR_NOTFOUND);
+                    nCode = WMC_CUSTOM_ERROR_NOTFOUND;
                 break;
 
                 default:
-                    nCode = (int)(WMC_GUIDE_ERROR_UNKNOWNERRINSIDERECORDER);
+                    nCode = WMC_GUIDE_ERROR_UNKNOWNERRINSIDERECORDER;
                 break;
             }
 
@@ -554,7 +554,7 @@ namespace ManagedWMCPlugIn
                 int nMins = 0;
                 int nSecs = 0;
 
-                ComputeTime(objDllSIFI.utcStartTimeRec.ToString(), ref nYears, ref nMonths, ref nDays, ref nHours, ref nMins, ref nSecs);
+                ComputeTime(objDllSIFI.utcStartTimeRec, ref nYears, ref nMonths, ref nDays, ref nHours, ref nMins, ref nSecs);
 
                 // With the example "2009-03-10T16:00:00Z" and 30 minutes, the new slot is 16:00 to
                 // 16:30 UTC.
@@ -724,7 +724,7 @@ namespace ManagedWMCPlugIn
             objWriter.InnerXml = objWriter.InnerXml.Replace("PROGTITLE", System.Security.SecurityElement.Escape(objDllSIFI.title.ToString()));
             objWriter.InnerXml = objWriter.InnerXml.Replace("PROGDURATION", objDllSIFI.duration.ToString());
             objWriter.InnerXml = objWriter.InnerXml.Replace("QLEVEL", objDllSIFI.qualityLevel1.ToString());
-            objWriter.InnerXml = objWriter.InnerXml.Replace("CHANNELNUM", objDllSIFI.channelPositionStr.ToString());
+            objWriter.InnerXml = objWriter.InnerXml.Replace("CHANNELNUM", objDllSIFI.channelPositionStr);
             objWriter.InnerXml = objWriter.InnerXml.Replace("PROGRAMTIME", objDllSIFI.utcStartTimeRec);
 
             // Without a configured path the filled request is written to the working directory,
