@@ -303,14 +303,11 @@ namespace ManagedWMCPlugIn
                         else
                             lstWMCSchedules[i].chID = 1;
                             
-                        strdata = "";
                         strdata = scheduleEvent.GetExtendedProperty("Quality").ToString();
                         if (IsNumber(strdata))
                             lstWMCSchedules[i].qualityLevel1 = Int32.Parse(strdata);
                         else
                             lstWMCSchedules[i].qualityLevel1 = 0;
-
-                        strdata = "";
 
                         lstWMCSchedules[i].title = scheduleEvent.GetExtendedProperty("Title").ToString();
                         lstWMCSchedules[i].tvUID = 0;
@@ -465,7 +462,7 @@ namespace ManagedWMCPlugIn
         /// </summary>
         private int ProcessScheduleResult(CreateScheduleRequestResult reqResult)
         {
-            int nCode = 0;
+            int nCode = WMC_GUIDE_SUCCESS;
 
             switch (reqResult)
             {
@@ -617,7 +614,7 @@ namespace ManagedWMCPlugIn
         ///</summary> 
         public int ScheduleRecord(ref ManageDllSIFI objDllSIFI)
         {
-            int nErrorCode = 0;
+            int nErrorCode = WMC_GUIDE_SUCCESS;
 
             FileStream fs;
             XmlReader xmlRead;
@@ -642,13 +639,11 @@ namespace ManagedWMCPlugIn
 
                 // get path of the .exe & all path related task
                 //
-                string binpath = "";
                 string filename = "";
 
 
                 // CodeBase is a file URI; its local path gives the assembly's folder, e.g. "C:\dir".
-                binpath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
-                filename = binpath;
+                filename = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 //length up to the position where exe can found to add record.c2r to open
                 filename += @"\record.c2r";
 
@@ -858,7 +853,7 @@ namespace ManagedWMCPlugIn
         ///</summary> 
         public int ManagedRecorderInterfaceShutingDown()
         {
-            return 0;
+            return WMC_GUIDE_SUCCESS;
         }
     }
 }
